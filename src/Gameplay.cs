@@ -673,8 +673,8 @@ public class Gameplay : MonoBehaviour
 			TileNumber currentRenderer = m_mapTiles[x, y];
 
 			// The destination now holds a higher exponent than this tile had, so a merge happened.
-			// Score adds the new face value: two 2s (v = 1) make v = 2 and add 4.
-			if(m_mapValue[y2, x2] > oldMap[x, y])
+			// Score adds the new face value once per merged cell: two 2s (v = 1) make v = 2 and add 4.
+			if(m_mapValue[y2, x2] > oldMap[x, y] && !m_signalMergeMap[y2, x2])
 			{
 				m_signalMergeMap[y2, x2] = true;
 				Score += (int)Mathf.Pow(2, m_mapValue[y2, x2]);
@@ -1303,6 +1303,6 @@ public class Gameplay : MonoBehaviour
 	}
 	private void OnDisable()
 	{
-
+		IRONSOURCE_PACKER.Singleton_Template<IRONSOURCE_PACKER.IronSourceEventHandler>.Instance.onRewardAds -= Instance_onRewardAds;
 	}
 }

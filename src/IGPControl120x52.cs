@@ -116,6 +116,7 @@ public class IGPControl120x52 : MonoBehaviour
         // Ticks once a second after a one-second delay. Because the zero tick also counts,
         // timeInter 10 switches video every 11 seconds.
         InvokeRepeating("CountTime", 1, 1);
+        InvokeRepeating("CountTimeChange", 1, 1);
         
     }
     private void OnApplicationQuit()
