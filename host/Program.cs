@@ -16,7 +16,7 @@ public static class Host
 {
 	// An exact binary fraction, so timers add up without drift.
 	const float FRAME_TIME = 1f/32;
-	const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+	const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
 	static void Main()
 	{

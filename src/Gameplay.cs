@@ -259,7 +259,7 @@ public class Gameplay : MonoBehaviour
 		if (m_winPopup != null && m_winPopup.gameObject.activeSelf)
 			return;
 
-		if(Time.time - m_beginDragTime > 1000f)
+		if(Time.time - m_beginDragTime > 1f)
 			return;
 
 		Vector2 delta = currentPos - m_beginDragPos;

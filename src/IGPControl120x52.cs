@@ -237,18 +237,17 @@ public class IGPControl120x52 : MonoBehaviour
 
     void NextConfig()
     {
-        // Wraps around. With 5 rows: 3 goes to 4, and 5 goes to 1 and then straight to 2.
+        // Wraps around. With 5 rows: 3 goes to 4, and 5 goes to 1.
         if (videoID >= videoConfig.records.Count)  //Last Video
             videoID = 1;
-
-        if (videoID < videoConfig.records.Count)   //Next Video
+        else if (videoID < videoConfig.records.Count)   //Next Video
             videoID += 1;
 
         // Skips this game's own id. With thisGameID 3, id 2 steps to 4.
         while (videoID == (int)thisGameID)                //Check ID
             videoID += 1;
 
-        if (videoID < 1)
+        if (videoID < 1 || videoID > videoConfig.records.Count)
             videoID = 1;
 
 

@@ -111,17 +111,16 @@ public class IGPController : MonoBehaviour
 
     void NextConfig()
     {
-        // With 5 rows, 5 wraps to 1 and then advances to 2.
+        // With 5 rows, 5 wraps to 1.
         if (videoID >= videoConfig.records.Count)  //Last Video
             videoID = 1;
-
-        if (videoID < videoConfig.records.Count)   //Next Video
+        else if (videoID < videoConfig.records.Count)   //Next Video
             videoID += 1;
 
         while (videoID == (int)thisGameID)                //Check ID
             videoID += 1;
 
-        if (videoID < 1)
+        if (videoID < 1 || videoID > videoConfig.records.Count)
             videoID = 1;
 
 
@@ -173,8 +172,11 @@ public class IGPController : MonoBehaviour
     }
     private void OnApplicationPause(bool pause)
     {
-        // Unity calls this on both pause and resume, so the current clip is assigned and played
-        // again each time.
-        SetVideo();
+        // Unity calls this on both pause and resume: the clip stops on pause and is assigned and
+        // played again on resume, only while the panel is shown.
+        if (pause)
+            videoManager.Stop();
+        else if (IGPPanel.gameObject.activeSelf)
+            SetVideo();
     }
 }

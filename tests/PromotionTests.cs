@@ -35,21 +35,24 @@ public class PromotionTests : SceneTest
 			Host.Do("igp next");
 			names += Shown(IGPController.instance, "gameNameText") + ";";
 		}
-		Assert.Equal("Example Game 4;Example Game 5;Example Game 2;", names);
+		Assert.Equal("Example Game 4;Example Game 5;Example Game 1;", names);
 
 		Host.Do("igp store");
-		Assert.Contains("[OpenURL] https://play.google.com/store/apps/details?id=com.example.game2&referrer=utm_source%3DExample+Company%26utm_medium%3Digp%26utm_term%3DExample+Game%26utm_content%3Dexample_game_2.mp4%26utm_campaign%3DExample+Game+Android\n", Log);
-		Assert.Equal("Example Game 4", Shown(IGPController.instance, "gameNameText"));
+		Assert.Contains("[OpenURL] https://play.google.com/store/apps/details?id=com.example.game1&referrer=utm_source%3DExample+Company%26utm_medium%3Digp%26utm_term%3DExample+Game%26utm_content%3Dexample_game_1.mp4%26utm_campaign%3DExample+Game+Android\n", Log);
+		Assert.Equal("Example Game 2", Shown(IGPController.instance, "gameNameText"));
 	}
 
 	[Fact]
-	public void Panel_Hides_ResumeReplaysTheVideo()
+	public void Panel_Hides_ResumeReplaysTheVideoOnlyWhileShown()
 	{
+		ClearLog();
+		Host.Do("pause");
+		Assert.Contains("[video] play example_game_", Log);
 		Host.Do("igp hide");
 		Assert.Null(Shown(IGPController.instance, "gameNameText"));
 		ClearLog();
 		Host.Do("pause");
-		Assert.Contains("[video] play example_game_", Log);
+		Assert.DoesNotContain("[video] play", Log);
 	}
 
 	[Fact]
@@ -67,6 +70,9 @@ public class PromotionTests : SceneTest
 		Assert.Equal(name, Shown(banner, "gameNameText"));
 		Host.Do("wait 1");
 		Assert.NotEqual(name, Shown(banner, "gameNameText"));
+		Host.Set(banner, "videoID", 5);
+		Host.Do("wait 11");
+		Assert.Equal("Example Game 1", Shown(banner, "gameNameText"));
 	}
 
 	[Fact]
