@@ -241,9 +241,7 @@ public class Gameplay : MonoBehaviour
 		Vector2 pos;
 		RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasT, toughPos, m_mainCanvas.worldCamera, out pos);
 
-		Vector2 currentPos = pos;
-
-		m_beginDragPos = currentPos;
+		m_beginDragPos = pos;
 		m_beginDragTime = Time.time;
 	}
 
@@ -252,7 +250,6 @@ public class Gameplay : MonoBehaviour
 		RectTransform canvasT = m_mainCanvas.transform as RectTransform; //RootCanvas   
 		Vector2 pos;
 		RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasT, toughPos, m_mainCanvas.worldCamera, out pos);
-		Vector2 currentPos = pos;
 
 		if (m_resultScene != null && m_resultScene.gameObject.activeSelf)
 			return;
@@ -262,7 +259,7 @@ public class Gameplay : MonoBehaviour
 		if(Time.time - m_beginDragTime > 1f)
 			return;
 
-		Vector2 delta = currentPos - m_beginDragPos;
+		Vector2 delta = pos - m_beginDragPos;
 
 		if(delta.sqrMagnitude > 100)
 		{
