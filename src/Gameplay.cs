@@ -235,21 +235,21 @@ public class Gameplay : MonoBehaviour
 		FB.LogAppEvent("End Game");
 	}
 
-	public void OnTapDown(int touchId, Vector2 toughPos)
+	public void OnTapDown(int touchId, Vector2 touchPos)
 	{
 		RectTransform canvasT = m_mainCanvas.transform as RectTransform; //RootCanvas   
 		Vector2 pos;
-		RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasT, toughPos, m_mainCanvas.worldCamera, out pos);
+		RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasT, touchPos, m_mainCanvas.worldCamera, out pos);
 
 		m_beginDragPos = pos;
 		m_beginDragTime = Time.time;
 	}
 
-	public void OnTapUp(int touchId, Vector2 toughPos)
+	public void OnTapUp(int touchId, Vector2 touchPos)
 	{
 		RectTransform canvasT = m_mainCanvas.transform as RectTransform; //RootCanvas   
 		Vector2 pos;
-		RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasT, toughPos, m_mainCanvas.worldCamera, out pos);
+		RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasT, touchPos, m_mainCanvas.worldCamera, out pos);
 
 		if (m_resultScene != null && m_resultScene.gameObject.activeSelf)
 			return;
